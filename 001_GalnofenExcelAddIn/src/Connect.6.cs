@@ -1,0 +1,40 @@
+using System.Windows.Forms;
+using Galnofen.Shared;
+
+namespace Galnofen.ExcelAddIn
+{
+    public partial class Connect : IDTExtensibility2, IRibbonExtensibility
+    {
+        private void CreateInvoice()
+        {
+            dynamic workbook = Workbook();
+            // A workbook counts as a filled template only if it has the "Rechnung" sheet and the
+            // "Verk_Name" name; then the whole workbook is handed over, not the active sheet.
+            if (this.FindSheet(workbook, "Rechnung") != null && HasNames(workbook))
+            { Handover.Submit(new ExcelSource(workbook), "excel"); return; }
+            dynamic active2 = app.ActiveSheet;
+            // An empty or missing active sheet is never submitted; the user only gets the offer to
+            // insert the template.
+            if (active2 == null || this.IsEmpty(active2))
+            {
+                if (MessageBox.Show("Dieses Blatt ist leer.\n\nJetzt die Galnofen-Rechnungsvorlage einfügen?",
+                        "Galnofen", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+                { this.InsertTemplate(); }
+                return;
+            }
+            Handover.SubmitDocument(this.ReadSheet(workbook, active2));
+        }
+
+        public string BuildDocumentJson()
+        {
+            return Ui.Eval(() => (string)Handover.ToJson(this.ReadSheet(this.Workbook(), app.ActiveSheet)));
+        }
+
+        private static bool HasNames(dynamic workbook)
+        {
+            // Excel's Names.Item throws when the name is not defined, so the exception is mapped
+            // to false rather than propagated.
+            try { return workbook.Names.Item("Verk_Name") != null; } catch { return false; }
+        }
+    }
+}

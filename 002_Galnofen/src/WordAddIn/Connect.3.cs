@@ -1,0 +1,38 @@
+using Microsoft.Win32;
+using System.Windows.Forms;
+using Galnofen.Shared;
+using System.Drawing;
+
+namespace Galnofen.WordAddIn
+{
+    public partial class Connect : IDTExtensibility2, IRibbonExtensibility
+    {
+        // ---------------------------------------------------------------draft helpers
+private static object EndRange(dynamic doc)
+{
+    dynamic r = doc.Content;
+    // Collapse(0) moves the range to its end, so text is added after existing content.
+    r.Collapse(0);
+    return r;
+}
+
+/// <summary>
+/// Each call appends one paragraph after the document's last content; calls stack in call order.
+/// Bold is passed to Word as 1 or 0, and italics are always cleared.
+/// </summary>
+private static void Paragraph(dynamic doc, string text, float size, bool bold, int color,
+                              float spaceBefore, float spaceAfter)
+{
+    dynamic r = EndRange(doc);
+    r.InsertAfter(text);
+    r.Font.Size = size;
+    r.Font.Bold = bold ? 1 : 0;
+    r.Font.Italic = 0;
+    r.Font.Color = color;
+    r.ParagraphFormat.SpaceBefore = spaceBefore;
+    r.ParagraphFormat.SpaceAfter = spaceAfter;
+    // Closes the paragraph so the next call starts a new one.
+    r.InsertParagraphAfter();
+}
+    }
+}
