@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using Galnofen.Shared;
 
@@ -10,7 +11,7 @@ namespace Galnofen.ExcelAddIn
             dynamic workbook = Workbook();
             // A workbook counts as a filled template only if it has the "Rechnung" sheet and the
             // "Verk_Name" name; then the whole workbook is handed over, not the active sheet.
-            if (this.FindSheet(workbook, "Rechnung") != null && HasNames(workbook))
+            if (FindSheet(workbook, "Rechnung") != null && HasNames(workbook))
             { Handover.Submit(new ExcelSource(workbook), "excel"); return; }
             dynamic active2 = app.ActiveSheet;
             // An empty or missing active sheet is never submitted; the user only gets the offer to
@@ -22,12 +23,12 @@ namespace Galnofen.ExcelAddIn
                 { this.InsertTemplate(); }
                 return;
             }
-            Handover.SubmitDocument(this.ReadSheet(workbook, active2));
+            Handover.SubmitDocument(ReadSheet(workbook, active2));
         }
 
         public string BuildDocumentJson()
         {
-            return Ui.Eval(() => (string)Handover.ToJson(this.ReadSheet(this.Workbook(), app.ActiveSheet)));
+            return Ui.Eval(() => (string)Handover.ToJson(ReadSheet(this.Workbook(), app.ActiveSheet)));
         }
 
         private static bool HasNames(dynamic workbook)
@@ -35,6 +36,15 @@ namespace Galnofen.ExcelAddIn
             // Excel's Names.Item throws when the name is not defined, so the exception is mapped
             // to false rather than propagated.
             try { return workbook.Names.Item("Verk_Name") != null; } catch { return false; }
+        }
+
+        private bool IsEmpty(dynamic sheet)
+        {
+            // Read like ReadSheet reads it: Value2 of the used range, a 2-D array or one value.
+            object values = sheet.UsedRange.Value2;
+            foreach (object value in values as Array ?? new[] { values })
+                if (value != null && !(value is string && ((string)value).Trim().Length == 0)) return false;
+            return true;
         }
     }
 }

@@ -71,5 +71,12 @@ namespace Galnofen.ExcelAddIn {
             document["cells"] = cells;
             return document;
         }
+
+        // 1 -> A, 26 -> Z, 27 -> AA: the letters of a 1-based column number.
+        private static string ColumnName(int col) {
+            string name = "";
+            for(; col > 0; col = (col - 1) / 26) name = (char) ('A' + (col - 1) % 26) + name;
+            return name;
+        }
     }
 }

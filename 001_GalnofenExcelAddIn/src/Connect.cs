@@ -38,7 +38,7 @@ namespace Galnofen.ExcelAddIn
             + " Bisherige Rechnungen werden mitgenommen.\"/>"
             + "</group></tab></tabs></ribbon></customUI>";
 
-        object app;
+        dynamic app;
 
         public void OnConnection(object application, int connectMode, object addInInst, ref Array custom)
         {

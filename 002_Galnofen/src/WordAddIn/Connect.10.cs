@@ -50,5 +50,18 @@ namespace Galnofen.WordAddIn
             result["blocks"] = state.Blocks;
             return result;
         }
+
+        static void ReadShapes(dynamic shapes, ReadState state)
+        {
+            foreach (dynamic shape in shapes)
+            {
+                // A shape without a text frame, or one that fails to answer, is skipped.
+                try
+                {
+                    if (Convert.ToBoolean(shape.TextFrame.HasText)) ReadStory(shape.TextFrame.TextRange, "textbox", state);
+                }
+                catch { }
+            }
+        }
     }
 }

@@ -6,10 +6,6 @@ using System.Windows.Forms;
 
 namespace Galnofen.WordAddIn
 {
-    [ComVisible(true)]
-    [Guid("98D8CA25-12FE-4938-A385-4A7BF69C837E")]
-    [ProgId("Galnofen.WordAddIn")]
-    [ClassInterface(ClassInterfaceType.AutoDispatch)]
     public partial class Connect : Shared.IDTExtensibility2, Shared.IRibbonExtensibility
     {
         static readonly int Indigo = Rgb(67, 48, 196);

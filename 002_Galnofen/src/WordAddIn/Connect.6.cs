@@ -6,10 +6,6 @@ using Galnofen.Shared;
 
 namespace Galnofen.WordAddIn
 {
-    [ComVisible(true)]
-    [Guid("98D8CA25-12FE-4938-A385-4A7BF69C837E")]
-    [ClassInterface(ClassInterfaceType.AutoDispatch)]
-    [ProgId("Galnofen.WordAddIn")]
     public partial class Connect : IDTExtensibility2, IRibbonExtensibility
     {
         /// <summary>
