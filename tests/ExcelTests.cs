@@ -46,16 +46,6 @@ namespace Galnofen.Tests
             return ((dynamic)comAddIn.Object).BuildJson();
         }
 
-        // E1: the add-in hands itself to Office's add-in object, and lets the application go.
-        [Fact]
-        public void LoadHandsTheAddInOverAndDisconnectLetsGo()
-        {
-            Assert.Same(addIn, comAddIn.Object);
-            Array custom = null;
-            addIn.OnDisconnection(0, ref custom);
-            Assert.StartsWith("AUSNAHME:", addIn.BuildDocumentJson());
-        }
-
         // E2
         [Fact]
         public void TemplateInsertsItsSheetsOnce()

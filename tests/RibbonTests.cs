@@ -24,5 +24,24 @@ namespace Galnofen.Tests
             foreach (var callback in buttons.SelectMany(b => new[] { b.Attribute("onAction"), b.Attribute("getImage") }).Where(a => a != null))
                 Assert.NotNull(connect.GetMethod(callback.Value, new[] { typeof(object) }));
         }
+
+        // E1 / W1: loaded, the add-in hands itself to Office's add-in object; unloaded, it lets
+        // the application go.
+        [Theory]
+        [InlineData(typeof(ExcelAddIn.Connect), typeof(Excel.Application))]
+        [InlineData(typeof(WordAddIn.Connect), typeof(Word.Application))]
+        public void LoadHandsTheAddInOverAndDisconnectLetsGo(System.Type connect, System.Type host)
+        {
+            dynamic addIn = System.Activator.CreateInstance(connect);
+            var comAddIn = new Office.COMAddIn();
+            System.Array custom = new object[0];
+
+            addIn.OnConnection(System.Activator.CreateInstance(host), 0, comAddIn, ref custom);
+            Assert.Same(addIn, comAddIn.Object);
+            Assert.StartsWith("{\"schema\":\"galnofen-document/1\"", (string)addIn.BuildDocumentJson());
+
+            addIn.OnDisconnection(0, ref custom);
+            Assert.StartsWith("AUSNAHME:", (string)addIn.BuildDocumentJson());
+        }
     }
 }
