@@ -13,7 +13,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
-static class Program
+public static class Program
 {
     static int Main(string[] args)
     {
@@ -66,7 +66,8 @@ static class Program
         return addIn.GetType().GetMethod(method).Invoke(addIn, new object[] { new Office.RibbonControl(id) });
     }
 
-    static Excel.Range Cell(Excel.Application excel, string name)
+    // The cell NAME: A1, Sheet!A1 or a workbook name.
+    public static Excel.Range Cell(Excel.Application excel, string name)
     {
         var book = excel.ActiveWorkbook;
         int bang = name.IndexOf('!');
@@ -74,7 +75,8 @@ static class Program
         return Regex.IsMatch(name, "^[A-Za-z]{1,3}[0-9]+$") ? excel.ActiveSheet.Range[name] : book.Names.Item(name).RefersToRange;
     }
 
-    static bool Type(Word.Document doc, string step)
+    // A Word step typed into the document; false for one that is none.
+    public static bool Type(Word.Document doc, string step)
     {
         string kind = new[] { "body", "header", "footer", "textbox", "row" }.FirstOrDefault(k => step.StartsWith(k + ":"));
         string text = kind == null ? null : step.Substring(kind.Length + 1);

@@ -1,37 +1,23 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
 namespace Galnofen.Tests
 {
-    public class ExcelTests : GalnofenHome
+    public class ExcelTests : LoadedAddIn<Excel.Application>
     {
         static readonly string[] Filled = { "Verk_Name=Muster GmbH", "Verk_Strasse=Hauptstr. 1", "Verk_PLZ=01067", "Verk_Ort=Dresden",
             "Verk_USt=de 123 456 789", "Kauf_Name=Kunde AG", "Kauf_Strasse=Ring 5", "Kauf_PLZ=10115", "Kauf_Ort=Berlin", "Re_Leistungsdatum=15.01.2026" };
-        readonly Excel.Application excel = new Excel.Application();
-        readonly ExcelAddIn.Connect addIn = new ExcelAddIn.Connect();
-        readonly Office.COMAddIn comAddIn = new Office.COMAddIn();
 
-        public ExcelTests()
-        {
-            Array custom = new object[0];
-            addIn.OnConnection(excel, 0, comAddIn, ref custom);
-        }
+        public ExcelTests() : base(new ExcelAddIn.Connect()) { }
 
-        // A ribbon click as Excel makes it; the texts of the message boxes it showed, answered.
-        List<string> Click(string id, params DialogResult[] answers) => MessageBoxes.Answer(() => addIn.OnAction(new Office.RibbonControl(id)), answers);
-
-        // NAME=TEXT typed into the cell Sheet!A1 or the workbook name NAME; @NAME formats it as text first.
+        // NAME=TEXT typed as the example types it; @NAME formats the cell as text first.
         void Type(params string[] entries)
         {
             foreach (string entry in entries)
             {
-                string[] name = entry.Substring(0, entry.IndexOf('=')).TrimStart('@').Split('!');
-                var book = excel.ActiveWorkbook;
-                var cell = name.Length == 2 ? book.Worksheets.Cast<Excel.Worksheet>().First(s => s.Name == name[0]).Range[name[1]] : book.Names.Item(name[0]).RefersToRange;
+                var cell = Program.Cell(Host, entry.Substring(0, entry.IndexOf('=')).TrimStart('@'));
                 if (entry[0] == '@') cell.NumberFormat = "@";
                 cell.Value2 = entry.Substring(entry.IndexOf('=') + 1);
             }
@@ -43,7 +29,7 @@ namespace Galnofen.Tests
             Assert.Empty(Click("exvTemplate"));
             Type(Filled);
             Type(entries);
-            return ((dynamic)comAddIn.Object).BuildJson();
+            return AddIn.BuildJson();
         }
 
         // E2
@@ -52,12 +38,12 @@ namespace Galnofen.Tests
         {
             Assert.Empty(Click("exvTemplate"));
 
-            var sheets = excel.ActiveWorkbook.Worksheets.Cast<Excel.Worksheet>().ToList();
+            var sheets = Host.ActiveWorkbook.Worksheets.Cast<Excel.Worksheet>().ToList();
             Assert.Equal(new[] { "Rechnung", "Positionen", "Listen", "Tabelle1" }, sheets.Select(s => s.Name));
             Assert.Equal(0, sheets[2].Visible);
-            Assert.Equal("Rechnung", excel.ActiveSheet.Name);
+            Assert.Equal("Rechnung", Host.ActiveSheet.Name);
             Assert.Equal("Firma / Name *", sheets[0].Range["A5"].Value2);
-            Assert.Equal(DateTime.Today.ToString("dd.MM.yyyy"), excel.ActiveWorkbook.Names.Item("Re_Datum").RefersToRange.Text);
+            Assert.Equal(DateTime.Today.ToString("dd.MM.yyyy"), Host.ActiveWorkbook.Names.Item("Re_Datum").RefersToRange.Text);
             Assert.Equal("Beispiel: Beratungsleistung", ((object[,])sheets[1].ListObjects["Positionen"].DataBodyRange.Value2)[1, 1]);
             Assert.Equal("Stunde", sheets[2].Range["A2"].Value2);
             Assert.Equal(new[] { "Die Vorlage ist in dieser Arbeitsmappe bereits vorhanden." }, Click("exvTemplate"));
@@ -73,9 +59,7 @@ namespace Galnofen.Tests
 
             Assert.Empty(Click("exvCreate"));
 
-            string file = Assert.Single(Inbox());
-            Assert.Equal("Galnofen --import " + file, Assert.Single(Starts(1)));
-            string json = File.ReadAllText(file);
+            string json = HandedOver();
             Assert.StartsWith("{\"schema\":\"galnofen-import/1\",\"source\":\"excel\"", json);
             Assert.Contains("{\"id\":\"2\",\"name\":\"Hosting\",\"quantity\":\"2\",\"unitCode\":\"MON\",\"netPrice\":\"12.5\",\"vatCategory\":\"S\",\"vatRate\":\"19\"}", json);
         }
@@ -102,11 +86,9 @@ namespace Galnofen.Tests
 
             Assert.Empty(Click("exvCreate"));
 
-            string file = Assert.Single(Inbox());
-            Assert.Equal("Galnofen --import " + file, Assert.Single(Starts(1)));
             Assert.Equal("{\"schema\":\"galnofen-document/1\",\"source\":\"excel\",\"fileName\":\"Mappe1\",\"cells\":["
                 + "{\"id\":\"Tabelle1!A1\",\"sheet\":\"Tabelle1\",\"row\":1,\"col\":1,\"value\":\"Rechnung 17\",\"text\":\"Rechnung 17\"},"
-                + "{\"id\":\"Tabelle1!B2\",\"sheet\":\"Tabelle1\",\"row\":2,\"col\":2,\"value\":2.5,\"text\":\"2,5\"}]}", File.ReadAllText(file));
+                + "{\"id\":\"Tabelle1!B2\",\"sheet\":\"Tabelle1\",\"row\":2,\"col\":2,\"value\":2.5,\"text\":\"2,5\"}]}", HandedOver());
         }
 
         // E4 on an empty sheet: only the offer of the template; Ja inserts it.
@@ -115,11 +97,11 @@ namespace Galnofen.Tests
         {
             Type("Tabelle1!A1= ");
             Assert.Equal(new[] { "Dieses Blatt ist leer.\n\nJetzt die Galnofen-Rechnungsvorlage einfügen?" }, Click("exvCreate", DialogResult.No));
-            Assert.Single(excel.ActiveWorkbook.Worksheets.Cast<object>());
+            Assert.Single(Host.ActiveWorkbook.Worksheets.Cast<object>());
 
             Click("exvCreate", DialogResult.Yes);
 
-            Assert.Equal("Rechnung", excel.ActiveSheet.Name);
+            Assert.Equal("Rechnung", Host.ActiveSheet.Name);
             Assert.Empty(Inbox());
         }
 
@@ -128,7 +110,7 @@ namespace Galnofen.Tests
         public void BuildJsonGivesTheImportOrWhatIsMissing()
         {
             Click("exvTemplate");
-            Assert.StartsWith("FEHLER:\nPflichtfeld nicht ausgefüllt: Absender – Firma / Name\n", ((dynamic)comAddIn.Object).BuildJson());
+            Assert.StartsWith("FEHLER:\nPflichtfeld nicht ausgefüllt: Absender – Firma / Name\n", (string)AddIn.BuildJson());
             Type(Filled);
 
             Assert.Equal("{\"schema\":\"galnofen-import/1\",\"source\":\"excel\",\"format\":\"zugferd-en16931\",\"buyerType\":\"company\",\"sellerIsSmallBusiness\":false,"
@@ -137,7 +119,7 @@ namespace Galnofen.Tests
                 + "\"buyer\":{\"name\":\"Kunde AG\",\"address\":{\"line1\":\"Ring 5\",\"postCode\":\"10115\",\"city\":\"Berlin\",\"countryCode\":\"DE\"}},"
                 + "\"delivery\":{\"date\":\"2026-01-15\"},\"paymentTerms\":{\"text\":\"Zahlbar innerhalb von 14 Tagen ohne Abzug.\"},"
                 + "\"lines\":[{\"id\":\"1\",\"name\":\"Beispiel: Beratungsleistung\",\"quantity\":\"1\",\"unitCode\":\"HUR\",\"netPrice\":\"100\",\"vatCategory\":\"S\",\"vatRate\":\"19\"}]}}",
-                ((dynamic)comAddIn.Object).BuildJson());
+                (string)AddIn.BuildJson());
         }
 
         // E8: the active sheet as galnofen-document/1, column letters past Z in the ids.
@@ -147,7 +129,7 @@ namespace Galnofen.Tests
             Type("Tabelle1!AA3=Summe");
             Assert.Equal("{\"schema\":\"galnofen-document/1\",\"source\":\"excel\",\"fileName\":\"Mappe1\",\"cells\":["
                 + "{\"id\":\"Tabelle1!AA3\",\"sheet\":\"Tabelle1\",\"row\":3,\"col\":27,\"value\":\"Summe\",\"text\":\"Summe\"}]}",
-                ((dynamic)comAddIn.Object).BuildDocumentJson());
+                (string)AddIn.BuildDocumentJson());
         }
 
         // Numbers as the builder reads them: a number cell, German and plain text, thousands groups.
@@ -190,7 +172,7 @@ namespace Galnofen.Tests
         {
             Assert.DoesNotContain("vatExemptions", Invoice("Positionen!F5="));
             Type("Positionen!A6=Buch", "Positionen!B6=1", "Positionen!D6=20", "Positionen!E6=0", "Positionen!F6=e", "Re_Befreiungstext=Steuerfrei nach § 4 UStG");
-            string json = ((dynamic)comAddIn.Object).BuildJson();
+            string json = (string)AddIn.BuildJson();
             Assert.Contains("\"vatCategory\":\"S\"", json);
             Assert.Contains("\"vatExemptions\":[{\"category\":\"E\",\"text\":\"Steuerfrei nach § 4 UStG\"}]", json);
         }
@@ -219,7 +201,7 @@ namespace Galnofen.Tests
         public void DatesInCells(string typed, string expected)
         {
             Type("Tabelle1!A1=" + typed);
-            Assert.Contains(expected, addIn.BuildDocumentJson());
+            Assert.Contains(expected, (string)AddIn.BuildDocumentJson());
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Xunit;
 
 namespace Galnofen.Tests
 {
@@ -29,6 +30,14 @@ namespace Galnofen.Tests
             string log = Path.Combine(Home, "galnofen.log");
             for (int i = 0; i < 200 && (!File.Exists(log) || File.ReadAllLines(log).Length < count); i++) Thread.Sleep(50);
             return File.Exists(log) ? File.ReadAllLines(log) : new string[0];
+        }
+
+        // The one file handed over: Galnofen was started once, with it. Its JSON.
+        protected string HandedOver()
+        {
+            string file = Assert.Single(Inbox());
+            Assert.Equal("Galnofen --import " + file, Assert.Single(Starts(1)));
+            return File.ReadAllText(file);
         }
 
         protected string[] Inbox()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -8,54 +7,20 @@ using Xunit;
 
 namespace Galnofen.Tests
 {
-    public class WordTests : GalnofenHome
+    public class WordTests : LoadedAddIn<Word.Application>
     {
         static readonly string[] Filled = { "Verk_Name=Muster GmbH", "Verk_Strasse=Hauptstr. 1", "Verk_PLZ=01067", "Verk_Ort=Dresden",
             "Verk_USt=DE123456789", "Kauf_Name=Kunde AG", "Kauf_Strasse=Ring 5", "Kauf_PLZ=10115", "Kauf_Ort=Berlin", "Re_Leistungsdatum=15.01.2026" };
-        readonly Word.Application word = new Word.Application();
-        readonly WordAddIn.Connect addIn = new WordAddIn.Connect();
-        readonly Office.COMAddIn comAddIn = new Office.COMAddIn();
 
-        public WordTests()
+        public WordTests() : base(new WordAddIn.Connect()) { }
+
+        Word.Document Doc => Host.ActiveDocument;
+        string Json() => AddIn.BuildJson();
+
+        // Steps typed as the example types them: TAG=TEXT, body:, header:, footer:, textbox:, row:.
+        void Type(IEnumerable<string> steps)
         {
-            Array custom = new object[0];
-            addIn.OnConnection(word, 0, comAddIn, ref custom);
-        }
-
-        Word.Document Doc => word.ActiveDocument;
-        Word.Section Section => Doc.Sections.Item(1);
-        string Json() => ((dynamic)comAddIn.Object).BuildJson();
-
-        // A ribbon click as Word makes it; the texts of the message boxes it showed, answered.
-        List<string> Click(string id, params DialogResult[] answers) => MessageBoxes.Answer(() => addIn.OnAction(new Office.RibbonControl(id)), answers);
-
-        // TAG=TEXT typed into the content control with that tag.
-        void Type(IEnumerable<string> entries)
-        {
-            foreach (string entry in entries)
-                Doc.SelectContentControlsByTag(entry.Split('=')[0]).Item(1).Range.Text = entry.Substring(entry.IndexOf('=') + 1);
-        }
-
-        // A paragraph added at the end of the story the range spans.
-        static void Append(Word.Range story, string text)
-        {
-            story.Collapse(0);
-            story.InsertAfter(text);
-            story.InsertParagraphAfter();
-        }
-
-        // A row added to the document's last table, or a new table at the end.
-        void Row(params string[] cells)
-        {
-            var table = Doc.Tables.Cast<Word.Table>().LastOrDefault();
-            if (table != null) table.Rows.Add();
-            else
-            {
-                var end = Doc.Content;
-                end.Collapse(0);
-                table = Doc.Tables.Add(end, 1, cells.Length);
-            }
-            for (int i = 0; i < cells.Length; i++) table.Cell(table.Rows.Count, i + 1).Range.Text = cells[i];
+            foreach (string step in steps) Assert.True(Program.Type(Doc, step));
         }
 
         // W2
@@ -73,7 +38,7 @@ namespace Galnofen.Tests
             Assert.Equal("Galnofen-Positionen", lines.Title);
             Assert.Equal("Beispiel: Beratungsleistung\r\a", lines.Cell(2, 1).Range.Text);
             Assert.Equal(new[] { "Das Rechnungsformular ist in diesem Dokument bereits vorhanden." }, Click("exvTemplate"));
-            Assert.Equal(1, word.Documents.Count);
+            Assert.Equal(1, Host.Documents.Count);
         }
 
         // W3: the filled form with a second position row.
@@ -82,13 +47,11 @@ namespace Galnofen.Tests
         {
             Click("exvTemplate");
             Type(Filled);
-            Row("Hosting", "2", "Monat", "12,50", "19", "S");
+            Type(new[] { "row:Hosting|2|Monat|12,50|19|S" });
 
             Assert.Empty(Click("exvCreate"));
 
-            string file = Assert.Single(Inbox());
-            Assert.Equal("Galnofen --import " + file, Assert.Single(Starts(1)));
-            string json = File.ReadAllText(file);
+            string json = HandedOver();
             Assert.StartsWith("{\"schema\":\"galnofen-import/1\",\"source\":\"word\"", json);
             Assert.Contains("{\"id\":\"2\",\"name\":\"Hosting\",\"quantity\":\"2\",\"unitCode\":\"MON\",\"netPrice\":\"12.5\",\"vatCategory\":\"S\",\"vatRate\":\"19\"}", json);
         }
@@ -108,17 +71,11 @@ namespace Galnofen.Tests
         [Fact]
         public void CreateHandsAnOwnDocumentOver()
         {
-            Append(Doc.Content, "Rechnung 17");
-            Row("Beratung", "3");
-            Append(Section.Headers.Item(1).Range, "Muster GmbH");
-            Append(Section.Footers.Item(1).Range, "IBAN DE02");
-            Doc.Shapes.AddTextbox(1, 0, 0, 200, 50).TextFrame.TextRange.Text = "Bitte zahlen";
+            Type(new[] { "body:Rechnung 17", "row:Beratung|3", "header:Muster GmbH", "footer:IBAN DE02", "textbox:Bitte zahlen" });
 
             Assert.Empty(Click("exvCreate"));
 
-            string file = Assert.Single(Inbox());
-            Assert.Equal("Galnofen --import " + file, Assert.Single(Starts(1)));
-            string json = File.ReadAllText(file);
+            string json = HandedOver();
             Assert.StartsWith("{\"schema\":\"galnofen-document/1\",\"source\":\"word\",\"fileName\":\"Dokument1\",\"blocks\":[{\"id\":\"s1p0\",\"text\":\"Rechnung 17\",\"area\":\"body\",\"order\":0},", json);
             Assert.Contains("{\"id\":\"s1t1r1c2p0\",\"text\":\"3\",\"area\":\"body\",\"order\":2,\"table\":1,\"row\":1,\"col\":2,\"paraInCell\":0}", json);
             Assert.Contains("{\"id\":\"s2p0\",\"text\":\"Muster GmbH\",\"area\":\"header\",\"order\":5}", json);
@@ -156,24 +113,24 @@ namespace Galnofen.Tests
         [Fact]
         public void BuildDocumentJsonGivesTheBlocks()
         {
-            Row("Beratung\rvor Ort\vam Montag");
+            Type(new[] { "row:Beratung\rvor Ort\vam Montag" });
             Assert.Equal("{\"schema\":\"galnofen-document/1\",\"source\":\"word\",\"fileName\":\"Dokument1\",\"blocks\":["
                 + "{\"id\":\"s1t1r1c1p0\",\"text\":\"Beratung\",\"area\":\"body\",\"order\":0,\"table\":1,\"row\":1,\"col\":1,\"paraInCell\":0},"
                 + "{\"id\":\"s1t1r1c1p1\",\"text\":\"vor Ort\",\"area\":\"body\",\"order\":1,\"table\":1,\"row\":1,\"col\":1,\"paraInCell\":1},"
                 + "{\"id\":\"s1t1r1c1p2\",\"text\":\"am Montag\",\"area\":\"body\",\"order\":2,\"table\":1,\"row\":1,\"col\":1,\"paraInCell\":2},"
                 + "{\"id\":\"s1p3\",\"text\":\"\",\"area\":\"body\",\"order\":3},{\"id\":\"s1end\",\"text\":\"\",\"area\":\"body\",\"order\":4}]}",
-                ((dynamic)comAddIn.Object).BuildDocumentJson());
+                (string)AddIn.BuildDocumentJson());
         }
 
         // W9: the form inserted for an outside caller; a document with text is left as it is.
         [Fact]
         public void InsertTemplateForTestInsertsTheForm()
         {
-            Append(Doc.Content, "Brief");
+            Type(new[] { "body:Brief" });
 
-            Assert.Equal("OK", ((dynamic)comAddIn.Object).InsertTemplateForTest());
+            Assert.Equal("OK", (string)AddIn.InsertTemplateForTest());
 
-            Assert.Equal(2, word.Documents.Count);
+            Assert.Equal(2, Host.Documents.Count);
             Assert.Equal(1, Doc.SelectContentControlsByTag("Verk_Name").Count);
         }
 
@@ -203,11 +160,13 @@ namespace Galnofen.Tests
         [Fact]
         public void IdenticalHeadersAreReadOnce()
         {
-            Append(Section.Headers.Item(1).Range, "Muster GmbH");
-            Append(Section.Headers.Item(2).Range, "Muster GmbH");
-            Append(Section.Footers.Item(1).Range, "Muster GmbH");
+            Type(new[] { "header:Muster GmbH", "footer:Muster GmbH" });
+            var firstPage = Doc.Sections.Item(1).Headers.Item(2).Range;
+            firstPage.Collapse(0);
+            firstPage.InsertAfter("Muster GmbH");
+            firstPage.InsertParagraphAfter();
 
-            string json = addIn.BuildDocumentJson();
+            string json = AddIn.BuildDocumentJson();
 
             Assert.Single(Regex.Matches(json, "\"text\":\"Muster GmbH\",\"area\":\"header\""));
             Assert.Single(Regex.Matches(json, "\"text\":\"Muster GmbH\",\"area\":\"footer\""));

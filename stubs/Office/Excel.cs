@@ -179,7 +179,7 @@ namespace Excel
     // The formatting set on one range, kept by its address.
     class Look
     {
-        public readonly Font Font = new Font();
+        public readonly Office.Font Font = new Office.Font();
         public readonly Interior Interior = new Interior();
         public readonly Borders Borders = new Borders();
         public readonly Validation Validation = new Validation();
@@ -267,7 +267,7 @@ namespace Excel
 
         public string NumberFormatLocal { get => NumberFormat; set => NumberFormat = value; }
 
-        public Font Font => Look.Font;
+        public Office.Font Font => Look.Font;
         public Interior Interior => Look.Interior;
         public Borders Borders => Look.Borders;
         public Validation Validation => Look.Validation;
@@ -329,14 +329,6 @@ namespace Excel
     {
         internal Extent(int count) { Count = count; }
         public int Count { get; }
-    }
-
-    public class Font
-    {
-        public object Size { get; set; }
-        public object Bold { get; set; }
-        public object Italic { get; set; }
-        public object Color { get; set; }
     }
 
     public class Interior

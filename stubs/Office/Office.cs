@@ -8,6 +8,15 @@ namespace Office
         public object Object { get; set; }
     }
 
+    // The font set on an Excel or a Word range: it only holds what is set.
+    public class Font
+    {
+        public object Size { get; set; }
+        public object Bold { get; set; }
+        public object Italic { get; set; }
+        public object Color { get; set; }
+    }
+
     public class RibbonControl
     {
         public RibbonControl(string id) { Id = id; }

@@ -1,6 +1,6 @@
 // Stand-in for Word's object model, which these machines lack: public members under exactly the
-// names the Word add-in calls (it binds late, by name), and the few the example types with
-// (Rows.Add, Shapes.AddTextbox, a header's or footer's Range, Document.Close), holding the
+// names the Word add-in calls (it binds late, by name), and the few the example and the tests
+// type with (Rows.Add, Shapes.AddTextbox, a header's or footer's Range, Document.Close), holding the
 // documents in memory. Its text is Word's: a paragraph ends in "\r"; a table cell and a table row
 // each end in a mark that Text shows as "\r\a" and that counts as one position in Start and End;
 // every Range follows the edits made before and inside it. A new content control shows its
@@ -156,7 +156,7 @@ namespace Word
         public int End { get; internal set; }
         public int StoryType => Story.Type;
         public Range NextStoryRange => null;
-        public Font Font { get; } = new Font();
+        public Office.Font Font { get; } = new Office.Font();
         public ParagraphFormat ParagraphFormat { get; } = new ParagraphFormat();
 
         public string Text
@@ -466,14 +466,6 @@ namespace Word
 
         public int HasText => story.Text.ToString().Trim('\r').Length > 0 ? -1 : 0;
         public Range TextRange => story.All;
-    }
-
-    public class Font
-    {
-        public object Size { get; set; }
-        public object Bold { get; set; }
-        public object Italic { get; set; }
-        public object Color { get; set; }
     }
 
     public class ParagraphFormat
