@@ -240,7 +240,7 @@ namespace Word
 
     public class Table
     {
-        readonly Story story;
+        internal readonly Story Story;
         readonly Range start;
         readonly List<Column> columns;
         readonly Dictionary<(int, int), Cell> cells = new Dictionary<(int, int), Cell>();
@@ -248,7 +248,7 @@ namespace Word
 
         internal Table(Story story, int at, int rows, int cols)
         {
-            this.story = story;
+            Story = story;
             start = new Range(story, at, at) { KeepsStart = true };
             columns = Enumerable.Range(1, cols).Select(c => new Column()).ToList();
             for (int r = 1; r <= rows; r++) RowList.Add(new Row(this, r));
@@ -259,8 +259,8 @@ namespace Word
 
         public string Title { get; set; }
         public Borders Borders { get; } = new Borders();
-        public Range Range => new Range(story, Start, End);
-        public Rows Rows => new Rows(this, story);
+        public Range Range => new Range(Story, Start, End);
+        public Rows Rows => new Rows(this);
         public Items<Column> Columns => new Items<Column>(columns);
 
         public Cell Cell(int row, int col)
@@ -280,7 +280,7 @@ namespace Word
             for (int r = 1; ; r++, pos++)
                 for (int c = 1; c <= columns.Count; c++)
                 {
-                    int mark = story.NextMark(pos);
+                    int mark = Story.NextMark(pos);
                     if (r == row && c == col) return Tuple.Create(pos, mark + 1);
                     pos = mark + 1;
                 }
@@ -288,25 +288,20 @@ namespace Word
 
         internal Range RangeOf(int row, int fromCol, int toCol, int extra)
         {
-            return new Range(story, Span(row, fromCol).Item1, Span(row, toCol).Item2 + extra);
+            return new Range(Story, Span(row, fromCol).Item1, Span(row, toCol).Item2 + extra);
         }
     }
 
     public class Rows : Items<Row>
     {
         readonly Table table;
-        readonly Story story;
 
-        internal Rows(Table table, Story story) : base(table.RowList)
-        {
-            this.table = table;
-            this.story = story;
-        }
+        internal Rows(Table table) : base(table.RowList) { this.table = table; }
 
         // A row added at the end of the table.
         public Row Add()
         {
-            story.Insert(table.End, new string('\a', table.Columns.Count + 1), null);
+            table.Story.Insert(table.End, new string('\a', table.Columns.Count + 1), null);
             var row = new Row(table, List.Count + 1);
             List.Add(row);
             return row;
