@@ -7,9 +7,6 @@ namespace Galnofen.Tests
 {
     public class ExcelTests : LoadedAddIn<Excel.Application>
     {
-        static readonly string[] Filled = { "Verk_Name=Muster GmbH", "Verk_Strasse=Hauptstr. 1", "Verk_PLZ=01067", "Verk_Ort=Dresden",
-            "Verk_USt=de 123 456 789", "Kauf_Name=Kunde AG", "Kauf_Strasse=Ring 5", "Kauf_PLZ=10115", "Kauf_Ort=Berlin", "Re_Leistungsdatum=15.01.2026" };
-
         public ExcelTests() : base(new ExcelAddIn.Connect()) { }
 
         // NAME=TEXT typed as the example types it; @NAME formats the cell as text first.
@@ -61,7 +58,7 @@ namespace Galnofen.Tests
 
             string json = HandedOver();
             Assert.StartsWith("{\"schema\":\"galnofen-import/1\",\"source\":\"excel\"", json);
-            Assert.Contains("{\"id\":\"2\",\"name\":\"Hosting\",\"quantity\":\"2\",\"unitCode\":\"MON\",\"netPrice\":\"12.5\",\"vatCategory\":\"S\",\"vatRate\":\"19\"}", json);
+            Assert.Contains(HostingLine, json);
         }
 
         // E3 with fields missing: one message lists them, and nothing is handed over.

@@ -9,9 +9,6 @@ namespace Galnofen.Tests
 {
     public class WordTests : LoadedAddIn<Word.Application>
     {
-        static readonly string[] Filled = { "Verk_Name=Muster GmbH", "Verk_Strasse=Hauptstr. 1", "Verk_PLZ=01067", "Verk_Ort=Dresden",
-            "Verk_USt=DE123456789", "Kauf_Name=Kunde AG", "Kauf_Strasse=Ring 5", "Kauf_PLZ=10115", "Kauf_Ort=Berlin", "Re_Leistungsdatum=15.01.2026" };
-
         public WordTests() : base(new WordAddIn.Connect()) { }
 
         Word.Document Doc => Host.ActiveDocument;
@@ -53,7 +50,7 @@ namespace Galnofen.Tests
 
             string json = HandedOver();
             Assert.StartsWith("{\"schema\":\"galnofen-import/1\",\"source\":\"word\"", json);
-            Assert.Contains("{\"id\":\"2\",\"name\":\"Hosting\",\"quantity\":\"2\",\"unitCode\":\"MON\",\"netPrice\":\"12.5\",\"vatCategory\":\"S\",\"vatRate\":\"19\"}", json);
+            Assert.Contains(HostingLine, json);
         }
 
         // W3 with a field left empty: a control that shows its placeholder reads as empty.
