@@ -80,6 +80,7 @@ public static class Program
     {
         string kind = new[] { "body", "header", "footer", "textbox", "row" }.FirstOrDefault(k => step.StartsWith(k + ":"));
         string text = kind == null ? null : step.Substring(kind.Length + 1);
+        int eq = step.IndexOf('=');
         if (kind == "body" || kind == "header" || kind == "footer")
         {
             var section = doc.Sections.Item(1);
@@ -102,7 +103,7 @@ public static class Program
             }
             for (int i = 0; i < cells.Length; i++) table.Cell(table.Rows.Count, i + 1).Range.Text = cells[i];
         }
-        else if (step.IndexOf('=') > 0) doc.SelectContentControlsByTag(step.Substring(0, step.IndexOf('='))).Item(1).Range.Text = step.Substring(step.IndexOf('=') + 1);
+        else if (eq > 0) doc.SelectContentControlsByTag(step.Substring(0, eq)).Item(1).Range.Text = step.Substring(eq + 1);
         else return false;
         return true;
     }

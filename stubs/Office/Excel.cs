@@ -130,7 +130,7 @@ namespace Excel
         internal const int MaxRows = 1048576;
         internal readonly Workbook Book;
         internal readonly Dictionary<(int, int), Cell> Store = new Dictionary<(int, int), Cell>();
-        internal readonly Dictionary<string, Look> Looks = new Dictionary<string, Look>();
+        internal readonly Dictionary<(int, int, int, int), Look> Looks = new Dictionary<(int, int, int, int), Look>();
 
         internal Worksheet(Workbook book, string name)
         {
@@ -280,7 +280,7 @@ namespace Excel
         {
             get
             {
-                string key = Top + ":" + Left + ":" + Bottom + ":" + Right;
+                var key = (Top, Left, Bottom, Right);
                 Look look;
                 if (!sheet.Looks.TryGetValue(key, out look)) sheet.Looks[key] = look = new Look();
                 return look;
