@@ -84,11 +84,11 @@ public partial class Connect : Galnofen.Shared.IDTExtensibility2, Galnofen.Share
             if (id == "exvTemplate") { InsertTemplate(); return; }
             if (id == "exvCreate")
             {
-                // Cursor 2 is the wait cursor; the finally block always resets it to 1, even when
-                // CreateInvoice throws.
-                try { app.System.Cursor = 2; } catch { }
+                // Cursor 0 is Word's wait cursor; the finally block always resets it to 2, the
+                // normal cursor, even when CreateInvoice throws.
+                try { app.System.Cursor = 0; } catch { }
                 try { CreateInvoice(); }
-                finally { try { app.System.Cursor = 1; } catch { } }
+                finally { try { app.System.Cursor = 2; } catch { } }
                 return;
             }
             if (id == "exvOpen") { Galnofen.Shared.Handover.StartGalnofen(null); return; }
