@@ -18,9 +18,6 @@ namespace Galnofen.WordAddIn
         /// <param name="f"></param>
         private static void AddControl(dynamic doc, dynamic range, Galnofen.Shared.Field f)
         {
-            const int wdContentControlDropdownList = 4;
-            const int wdContentControlText = 1;
-            const int wdContentControlDate = 6;
             // Dropdown takes precedence over date: a field with both a list and the date flag
             // becomes a dropdown list, so the date display settings below are applied to a control
             // that shows no date.

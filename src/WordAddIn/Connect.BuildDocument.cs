@@ -64,7 +64,7 @@ namespace Galnofen.WordAddIn
                 // Right-aligns quantity, price and tax-rate columns in both rows.
                 if (c == 1 || c == 3 || c == 4)
                     for (int r = 1; r <= 2; r++)
-                        tbl.Cell(r, c + 1).Range.ParagraphFormat.Alignment = 2;
+                        tbl.Cell(r, c + 1).Range.ParagraphFormat.Alignment = wdAlignParagraphRight;
             }
             Paragraph(doc, "Erstellt mit Galnofen. Summen und Umsatzsteuer berechnet Galnofen in der Vorschau.", 9, false, Grey, 8, 0);
         }

@@ -11,8 +11,8 @@ namespace Galnofen.WordAddIn
 private static object EndRange(dynamic doc)
 {
     dynamic r = doc.Content;
-    // Collapse(0) moves the range to its end, so text is added after existing content.
-    r.Collapse(0);
+    // Collapsing to the end moves the range after existing content, so text is added there.
+    r.Collapse(wdCollapseEnd);
     return r;
 }
 

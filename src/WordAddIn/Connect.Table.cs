@@ -19,9 +19,9 @@ namespace Galnofen.WordAddIn
 
         static dynamic CellRange(dynamic table, int row, int col) {
             dynamic r = table.Cell(row, col).Range;
-            // Shrinks the range end by one character (unit 1), so the returned text excludes the
-            // cell's end-of-cell marker.
-            r.MoveEnd(1, -1);
+            // Shrinks the range end by one character, so the returned text excludes the cell's
+            // end-of-cell marker.
+            r.MoveEnd(wdCharacter, -1);
             return r;
         }
     }
