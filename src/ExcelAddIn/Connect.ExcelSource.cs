@@ -1,9 +1,5 @@
-using System.Runtime.CompilerServices;
-using Microsoft.CSharp.RuntimeBinder;
-using System.Web.Script.Serialization;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
-using System.Windows.Forms;
 
 namespace Galnofen.ExcelAddIn
 {

@@ -1,8 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
-using System.Web.Script.Serialization;
-using System.Windows.Forms;
-using Microsoft.CSharp.RuntimeBinder;
 using Galnofen.Shared;
 
 namespace Galnofen.ExcelAddIn

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Web.Script.Serialization;
-using System.Windows.Forms;
 using Galnofen.Shared;
 
 namespace Galnofen.ExcelAddIn

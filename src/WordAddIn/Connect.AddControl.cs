@@ -1,10 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics.Contracts;
-using System.Linq;
-using Microsoft.Win32;
-using System.Xml.Schema;
-using System.Diagnostics.CodeAnalysis;
 
 namespace Galnofen.WordAddIn
 {

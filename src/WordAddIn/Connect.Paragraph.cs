@@ -1,7 +1,4 @@
-using Microsoft.Win32;
-using System.Windows.Forms;
 using Galnofen.Shared;
-using System.Drawing;
 
 namespace Galnofen.WordAddIn
 {

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
-using System.Web.Script.Serialization;
-using System.Windows.Forms;
 
 namespace Galnofen.WordAddIn
 {

@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Runtime.InteropServices;
 using Galnofen.Shared;
 
 namespace Galnofen.WordAddIn

@@ -1,4 +1,3 @@
-using System;
 using Galnofen.Shared;
 
 namespace Galnofen.WordAddIn

@@ -1,8 +1,5 @@
-using System;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Galnofen.Shared;
-using System.Runtime.CompilerServices;
 
 namespace Galnofen.WordAddIn
 {
