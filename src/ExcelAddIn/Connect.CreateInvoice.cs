@@ -13,22 +13,22 @@ namespace Galnofen.ExcelAddIn
             // "Verk_Name" name; then the whole workbook is handed over, not the active sheet.
             if (FindSheet(workbook, "Rechnung") != null && HasNames(workbook))
             { Handover.Submit(new ExcelSource(workbook), "excel"); return; }
-            dynamic active2 = app.ActiveSheet;
+            dynamic active = app.ActiveSheet;
             // An empty or missing active sheet is never submitted; the user only gets the offer to
             // insert the template.
-            if (active2 == null || this.IsEmpty(active2))
+            if (active == null || this.IsEmpty(active))
             {
                 if (MessageBox.Show("Dieses Blatt ist leer.\n\nJetzt die Galnofen-Rechnungsvorlage einfügen?",
                         "Galnofen", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                 { this.InsertTemplate(); }
                 return;
             }
-            Handover.SubmitDocument(ReadSheet(workbook, active2));
+            Handover.SubmitDocument(ReadSheet(workbook, active));
         }
 
         public string BuildDocumentJson()
         {
-            return Ui.Eval(() => (string)Handover.ToJson(ReadSheet(this.Workbook(), app.ActiveSheet)));
+            return Ui.Eval(() => Handover.ToJson(ReadSheet(this.Workbook(), app.ActiveSheet)));
         }
 
         private static bool HasNames(dynamic workbook)

@@ -20,9 +20,9 @@ namespace Galnofen.ExcelAddIn
 
         private string LocalDateFormat()
         {
-            string day   = Convert.ToString(((dynamic)app).International[21]);
-            string month = Convert.ToString(((dynamic)app).International[20]);
-            string year  = Convert.ToString(((dynamic)app).International[19]);
+            string day   = Convert.ToString(app.International[21]);
+            string month = Convert.ToString(app.International[20]);
+            string year  = Convert.ToString(app.International[19]);
             // Each code is repeated to get two-digit day and month and a four-digit year. The dots
             // are fixed and do not follow the locale's date separator.
             return day + day + "." + month + month + "." + year + year + year + year;
@@ -30,10 +30,10 @@ namespace Galnofen.ExcelAddIn
 
         private string MoneyFormat()
         {
-            string sep  = Convert.ToString(((dynamic)app).International[3]);
-            string sep2 = Convert.ToString(((dynamic)app).International[4]);
+            string decimalSeparator   = Convert.ToString(app.International[3]);
+            string thousandsSeparator = Convert.ToString(app.International[4]);
             // With "." as the decimal and "," as the thousands separator, this gives "#,##0.00".
-            return "#" + sep2 + "##0" + sep + "00";
+            return "#" + thousandsSeparator + "##0" + decimalSeparator + "00";
         }
     }
 }

@@ -9,15 +9,14 @@ namespace Galnofen.ExcelAddIn
         // (each registered as a workbook name), hints in column C.
         private void BuildInvoiceSheet(dynamic wb, dynamic ws)
         {
-            dynamic app = this.app;
             app.ActiveWindow.DisplayGridlines = false;
-            dynamic sheet = ws.Columns["A"]; sheet.ColumnWidth = 34;
-            sheet = ws.Columns["B"]; sheet.ColumnWidth = 40;
-            sheet = ws.Columns["C"]; sheet.ColumnWidth = 62;
+            ws.Columns["A"].ColumnWidth = 34;
+            ws.Columns["B"].ColumnWidth = 40;
+            ws.Columns["C"].ColumnWidth = 62;
             ws.Range["A1"].Value2 = "Rechnung für Galnofen";
-            sheet = ws.Range["A1"].Font; sheet.Size = 20; sheet.Bold = true; sheet.Color = Rgb(67, 48, 196);
+            dynamic font = ws.Range["A1"].Font; font.Size = 20; font.Bold = true; font.Color = Rgb(67, 48, 196);
             ws.Range["A2"].Value2 = "Füllen Sie die Felder (* = Pflicht) und die Positionen aus. Dann im Reiter „Galnofen“ auf „E-Rechnung erstellen“ klicken.";
-            sheet = ws.Range["A2"].Font; sheet.Color = Rgb(109, 105, 144);
+            ws.Range["A2"].Font.Color = Rgb(109, 105, 144);
 
             int row = 4;
             foreach (object item in InvoiceForm.Layout)

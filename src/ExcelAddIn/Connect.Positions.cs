@@ -36,16 +36,16 @@ namespace Galnofen.ExcelAddIn
             // An empty quantity gives an empty total instead of 0. Rounding to cents: 1.5 × 33.333
             // = 49.9995 gives 50.
             pos.Range["G5"].Formula = "=IF(B5=\"\",\"\",ROUND(B5*D5,2))";
-            ((dynamic)pos.Range["D5"]).NumberFormatLocal = MoneyFormat();
-            ((dynamic)pos.Range["G5"]).NumberFormatLocal = MoneyFormat();
+            pos.Range["D5"].NumberFormatLocal = MoneyFormat();
+            pos.Range["G5"].NumberFormatLocal = MoneyFormat();
 
-            ((dynamic)pos.Columns["A"]).ColumnWidth = 46;
-            ((dynamic)pos.Columns["B"]).ColumnWidth = 10;
-            ((dynamic)pos.Columns["C"]).ColumnWidth = 16;
-            ((dynamic)pos.Columns["D"]).ColumnWidth = 18;
-            ((dynamic)pos.Columns["E"]).ColumnWidth = 12;
-            ((dynamic)pos.Columns["F"]).ColumnWidth = 18;
-            ((dynamic)pos.Columns["G"]).ColumnWidth = 16;
+            pos.Columns["A"].ColumnWidth = 46;
+            pos.Columns["B"].ColumnWidth = 10;
+            pos.Columns["C"].ColumnWidth = 16;
+            pos.Columns["D"].ColumnWidth = 18;
+            pos.Columns["E"].ColumnWidth = 12;
+            pos.Columns["F"].ColumnWidth = 18;
+            pos.Columns["G"].ColumnWidth = 16;
 
             // The numbers mean a list with a stop alert. Only row 5 gets the rule here, and its
             // source is the sheet Listen.

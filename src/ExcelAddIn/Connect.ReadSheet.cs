@@ -6,10 +6,9 @@ using Galnofen.Shared;
 namespace Galnofen.ExcelAddIn {
     public partial class Connect: IDTExtensibility2, IRibbonExtensibility {
         private static Dictionary<string, object> ReadSheet(dynamic workbook, dynamic sheet) {
-            dynamic book = workbook, worksheet = sheet;
             List<object> cells = new List<object>();
-            string sheetName = Convert.ToString(worksheet.Name);
-            dynamic usedRange = worksheet.UsedRange;
+            string sheetName = Convert.ToString(sheet.Name);
+            dynamic usedRange = sheet.UsedRange;
             int firstRow = (int) usedRange.Row, firstCol = (int) usedRange.Column, rowCount = (int) usedRange.Rows.Count, colCount = (int) usedRange.Columns.Count;
             dynamic values = usedRange.Value2;
             object[,] grid = values as object[,];
@@ -27,10 +26,10 @@ namespace Galnofen.ExcelAddIn {
                     // Value2 is a 2-D array for a multi-cell range but a single value for a
                     // one-cell range, so the grid is indexed from its own lower bounds when
                     // present and the scalar is used otherwise.
-                    object value = grid != null ? grid[grid.GetLowerBound(0) + rowIndex, grid.GetLowerBound(1) + colIndex] : (object) values;
+                    object value = grid != null ? grid[grid.GetLowerBound(0) + rowIndex, grid.GetLowerBound(1) + colIndex] : values;
                     if (value == null || value is string && ((string) value).Trim().Length == 0) continue;
                     int row = firstRow + rowIndex, col = firstCol + colIndex;
-                    dynamic cell = worksheet.Cells[row, col];
+                    dynamic cell = sheet.Cells[row, col];
                     string text = "";
                     try {
                         text = Convert.ToString(cell.Text);
@@ -51,7 +50,7 @@ namespace Galnofen.ExcelAddIn {
                         if (DateText.IsMatch(text) && number > 20000 && number < 80000)
                             entry["date"] = DateTime.FromOADate(number).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     } else if (value is bool) {
-                        entry["value"] = (bool) value;
+                        entry["value"] = value;
                     } else if (value is string) {
                         entry["value"] = Handover.Clip((string) value);
                     }
@@ -67,7 +66,7 @@ namespace Galnofen.ExcelAddIn {
                     cells.Add(entry);
                 }
             }
-            Dictionary<string, object> document = Handover.NewDocument("excel", Convert.ToString(book.Name));
+            Dictionary<string, object> document = Handover.NewDocument("excel", Convert.ToString(workbook.Name));
             document["cells"] = cells;
             return document;
         }

@@ -34,16 +34,16 @@ namespace Galnofen.ExcelAddIn
                 };
                 for (int c = 0; c < dropdowns.Length; c++)
                     for (int i = 0; i < dropdowns[c].Length; i++) sheet.Cells[i + 1, c + 2].Value2 = dropdowns[c][i];
-                string[] helpers = Shared.InvoiceForm.Categories;
-                for (int h = 0; h < helpers.Length; h++) sheet.Cells[h + 1, 5].Value2 = helpers[h];
+                string[] categories = Shared.InvoiceForm.Categories;
+                for (int h = 0; h < categories.Length; h++) sheet.Cells[h + 1, 5].Value2 = categories[h];
                 // Hidden only after all columns are filled: column A holds the unit labels, B to D
                 // the three pick lists, E the categories, each starting at row 1. Visible = 0 is
                 // xlSheetHidden, so users can unhide it.
                 sheet.Visible = 0;
 
-                dynamic manualWb = wb.Worksheets.Add();
-                manualWb.Name = "Positionen";
-                BuildPositions(wb, manualWb);
+                dynamic positions = wb.Worksheets.Add();
+                positions.Name = "Positionen";
+                BuildPositions(wb, positions);
 
                 // Worksheets.Add inserts before the active sheet, so adding the invoice last
                 // places it in front of "Positionen" and "Listen".
