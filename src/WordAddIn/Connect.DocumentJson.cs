@@ -11,10 +11,10 @@ namespace Galnofen.WordAddIn
             {
                 // Checked before touching ActiveDocument; with no document open, the German error
                 // text is returned instead of JSON.
-                if (((dynamic)app).Documents.Count == 0)
+                if (app.Documents.Count == 0)
                     return "FEHLER:\nKein Dokument geöffnet.";
 
-                return (string)Handover.ToJson(ReadDocument(((dynamic)app).ActiveDocument));
+                return Handover.ToJson(ReadDocument(app.ActiveDocument));
             });
         }
 

@@ -4,7 +4,7 @@ namespace Galnofen.WordAddIn
 {
     public partial class Connect : IDTExtensibility2, IRibbonExtensibility
     {
-        // ---------------------------------------------------------------draft helpers
+        // ---------- writing helpers ----------
 private static object EndRange(dynamic doc)
 {
     dynamic r = doc.Content;

@@ -6,9 +6,8 @@ namespace Galnofen.WordAddIn
 {
     public partial class Connect : IDTExtensibility2, IRibbonExtensibility
     {
-        static Dictionary<string, object> ReadDocument(dynamic document)
+        static Dictionary<string, object> ReadDocument(dynamic doc)
         {
-            dynamic doc = document;
             var state = new ReadState();
             foreach (dynamic obj in doc.StoryRanges)
             {

@@ -20,9 +20,8 @@ namespace Galnofen.WordAddIn
             public readonly HashSet<string> SeenStories = new HashSet<string>();
         }
 
-        static void ReadStory(dynamic storyRange, string area, ReadState st)
+        static void ReadStory(dynamic story, string area, ReadState st)
         {
-            dynamic story = storyRange;
             st.Story += 1;
 
             List<CellInfo> cells = new List<CellInfo>();

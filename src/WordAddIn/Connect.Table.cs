@@ -5,15 +5,15 @@ namespace Galnofen.WordAddIn
     public partial class Connect : IDTExtensibility2, IRibbonExtensibility
     {
         static dynamic Table(dynamic doc, int rows, int cols) {
-            dynamic r = doc.Tables.Add(EndRange(doc), rows, cols);
-            r.Range.Font.Size = 10;
+            dynamic table = doc.Tables.Add(EndRange(doc), rows, cols);
+            table.Range.Font.Size = 10;
             // Explicit zero, so the new table never inherits Bold from the text at the insertion
             // point.
-            r.Range.Font.Bold = 0;               // crucial: reset Bold
-            r.Range.Font.Color = wdColorAutomatic;
-            r.Range.ParagraphFormat.SpaceBefore = 0;
-            r.Range.ParagraphFormat.SpaceAfter = 0;
-            return r;
+            table.Range.Font.Bold = 0;
+            table.Range.Font.Color = wdColorAutomatic;
+            table.Range.ParagraphFormat.SpaceBefore = 0;
+            table.Range.ParagraphFormat.SpaceAfter = 0;
+            return table;
         }
 
         static dynamic CellRange(dynamic table, int row, int col) {

@@ -11,9 +11,8 @@ namespace Galnofen.WordAddIn
 		/// </summary>
 		private void InsertTemplate()
 		{
-			dynamic application = app;
 			// ActiveDocument is read only when a document exists.
-			dynamic document = application.Documents.Count > 0 ? application.ActiveDocument : null;
+			dynamic document = app.Documents.Count > 0 ? app.ActiveDocument : null;
 
 			if (document != null && HasTemplate(document))
 			{
@@ -24,18 +23,18 @@ namespace Galnofen.WordAddIn
 
 			if (document == null || ((string)document.Content.Text).Trim().Length > 0)
 			{
-				document = application.Documents.Add();
+				document = app.Documents.Add();
 			}
 
 			// The finally turns screen updating back on even if BuildDocument throws.
-			application.ScreenUpdating = false;
+			app.ScreenUpdating = false;
 			try
 			{
 				BuildDocument(document);
 			}
 			finally
 			{
-				application.ScreenUpdating = true;
+				app.ScreenUpdating = true;
 			}
 			
 			// select Rechnungsdaten
