@@ -19,10 +19,10 @@ namespace Galnofen.ExcelAddIn {
                 // as possibly merged, and a false answer skips the per-cell merge lookups.
                 checkMerged = !(merged is bool) || (bool) merged;
             } catch {}
-            // Both loops stop once 20000 entries are collected, so a large used range yields only
-            // the first 20000 non-blank cells in row order.
-            for(int rowIndex = 0; rowIndex < rowCount && cells.Count < 20000; rowIndex++) {
-                for(int colIndex = 0; colIndex < colCount && cells.Count < 20000; colIndex++) {
+            // Both loops stop once MaxItems entries are collected, so a large used range yields
+            // only the first MaxItems non-blank cells in row order.
+            for(int rowIndex = 0; rowIndex < rowCount && cells.Count < Handover.MaxItems; rowIndex++) {
+                for(int colIndex = 0; colIndex < colCount && cells.Count < Handover.MaxItems; colIndex++) {
                     // Value2 is a 2-D array for a multi-cell range but a single value for a
                     // one-cell range, so the grid is indexed from its own lower bounds when
                     // present and the scalar is used otherwise.

@@ -15,7 +15,7 @@ namespace Galnofen.WordAddIn
                 // Walk the linked story ranges. The guard stops a chain that never
                 // ends and stops reading once enough blocks have been collected.
                 int guard = 0;
-                while (story != null && guard++ < 500 && state.Blocks.Count < 20000)
+                while (story != null && guard++ < 500 && state.Blocks.Count < Handover.MaxItems)
                 {
                     // Story types that AreaOf maps to null are skipped but still followed to their
                     // next linked range.

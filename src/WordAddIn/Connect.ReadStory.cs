@@ -41,10 +41,10 @@ namespace Galnofen.WordAddIn
                         cells.Add(new CellInfo(
                             (int)cellRange.Start, (int)cellRange.End,
                             tableIndex, (int)cell.RowIndex, (int)cell.ColumnIndex));
-                        // Caps the cell index at about 20000 entries, and this break leaves only
+                        // Caps the cell index at about MaxItems entries, and this break leaves only
                         // the current table's cell loop, so later tables are still scanned and
                         // each can add cells.
-                        if (cells.Count > 20000) break;
+                        if (cells.Count > Shared.Handover.MaxItems) break;
                     }
                 }
             }
@@ -57,7 +57,7 @@ namespace Galnofen.WordAddIn
             int serial = 0;
             foreach (dynamic p in story.Paragraphs)
             {
-                if (st.Blocks.Count >= 20000) return;
+                if (st.Blocks.Count >= Shared.Handover.MaxItems) return;
                 dynamic r = p.Range;
                 string whole = Convert.ToString(r.Text) ?? "";
                 int start = (int)r.Start;
