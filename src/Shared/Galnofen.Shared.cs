@@ -11,7 +11,7 @@ using System.Windows.Forms;
 namespace Galnofen.Shared
 {
     /// <summary>
-    /// Vertrag und Software-Abgabe.
+    /// Übergabe an Galnofen: Eingangsdatei, Start von Galnofen.exe und Ablageort.
     /// </summary>
     internal static class Handover
     {
