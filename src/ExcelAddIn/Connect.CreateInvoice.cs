@@ -43,7 +43,7 @@ namespace Galnofen.ExcelAddIn
             // Read like ReadSheet reads it: Value2 of the used range, a 2-D array or one value.
             object values = sheet.UsedRange.Value2;
             foreach (object value in values as Array ?? new[] { values })
-                if (value != null && !(value is string && ((string)value).Trim().Length == 0)) return false;
+                if (!IsBlank(value)) return false;
             return true;
         }
     }

@@ -27,7 +27,7 @@ namespace Galnofen.ExcelAddIn {
                     // one-cell range, so the grid is indexed from its own lower bounds when
                     // present and the scalar is used otherwise.
                     object value = grid != null ? grid[grid.GetLowerBound(0) + rowIndex, grid.GetLowerBound(1) + colIndex] : values;
-                    if (value == null || value is string && ((string) value).Trim().Length == 0) continue;
+                    if (IsBlank(value)) continue;
                     int row = firstRow + rowIndex, col = firstCol + colIndex;
                     dynamic cell = sheet.Cells[row, col];
                     string text = "";
@@ -69,6 +69,11 @@ namespace Galnofen.ExcelAddIn {
             Dictionary<string, object> document = Handover.NewDocument("excel", Convert.ToString(workbook.Name));
             document["cells"] = cells;
             return document;
+        }
+
+        // An empty cell or one holding only whitespace is not read.
+        private static bool IsBlank(object value) {
+            return value == null || value is string && ((string) value).Trim().Length == 0;
         }
 
         // 1 -> A, 26 -> Z, 27 -> AA: the letters of a 1-based column number.
